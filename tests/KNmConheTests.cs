@@ -218,7 +218,7 @@ public class KNmConheTests : IDisposable
         Assert.True(records >= 2);
         RestartHost();
         Assert.Equal(new object[] { new object[] { "ADMIN" } }, Sql(conhe, "select cod_usua from usuarios where cod_usua = ?", "ADMIN"));
-        Assert.Throws<COMException>(() => Sql(other, "select 1"));
+        Assert.Equal("Usuario o clave no válidos", Assert.Throws<COMException>(() => Sql(other, "select 1")).Message);
         other.Dispose();
     }
 

@@ -20,10 +20,11 @@ namespace Example
             Console.WriteLine("Server date: " + conhe.BuscarFechaServidor());
             string providers = (string)conhe.AS_GetProviderNames();
             Console.WriteLine("Providers: " + providers);
+            string provider = providers.Split(',')[0];
             int records;
             object parameters = DBNull.Value, ownerData = null;
-            conhe.AS_GetRecords(providers.Split(',')[0], -1, out records, 0, null, ref parameters, ref ownerData);
-            Console.WriteLine("Records of " + providers.Split(',')[0] + ": " + records);
+            conhe.AS_GetRecords(provider, -1, out records, 0, null, ref parameters, ref ownerData);
+            Console.WriteLine("Records of " + provider + ": " + records);
             if (args.Length > 4)
             {
                 object rows;

@@ -146,8 +146,7 @@ public class KNmConheTests : IDisposable
         Sql(conhe, "insert into empleados values (?, ?, ?)", 300, "Juan Mora", "002");
         int records, errors;
         object parameters = new object[] { 300 }, ownerData = null;
-        DataSet data = new DataSet();
-        data.ReadXml(new MemoryStream((byte[])conhe.AS_GetRecords("empleados", -1, out records, 0, "select * from empleados where cod_empl = ?", ref parameters, ref ownerData)));
+        DataSet data = Read(conhe.AS_GetRecords("empleados", -1, out records, 0, "select * from empleados where cod_empl = ?", ref parameters, ref ownerData)).DataSet;
         data.AcceptChanges();
         data.Tables[0].Rows[0]["nom_empl"] = "Juan Mora Vera";
         MemoryStream delta = new MemoryStream();

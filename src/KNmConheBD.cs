@@ -304,6 +304,10 @@ namespace KNmConheBD
             this.g_valueA = valueA;
             this.g_valueB = valueB;
 
+            if (com != null)
+            {
+                ((System.ServiceModel.ICommunicationObject)(com)).Abort();
+            }
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB).Channel;
         }
 
@@ -333,13 +337,13 @@ namespace KNmConheBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

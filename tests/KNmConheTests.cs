@@ -180,6 +180,8 @@ public class KNmConheTests : IDisposable
         string error;
         Assert.Equal(1, Login(conhe, "ADMIN", "OTRA", out data, out error));
         Assert.Equal("Usuario o clave no válidos", error);
+        host.Close();
+        Assert.Equal(1, Login(conhe, "ADMIN", "ADMIN", out data, out error));
     }
 
     [Fact]

@@ -32,7 +32,7 @@ namespace KNmConheBD
     [ClassInterface(ClassInterfaceType.AutoDual)]
     public class KNmConhe : IKNmConhe, Midas.IAppServer, IDisposable
     {
-        private ServiceReference.IAppServerService com;
+        private ServiceReference.IKNmConheWCF com;
 
         private object g_data_in;
         private object g_data_out;
@@ -308,7 +308,7 @@ namespace KNmConheBD
             {
                 ((System.ServiceModel.ICommunicationObject)(com)).Abort();
             }
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmConheWCF>(valueA, valueB).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -583,7 +583,7 @@ namespace KNmConheBD.ServiceReference
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.ServiceContractAttribute(Namespace = "http://kactus", ConfigurationName = "ServiceReference.IKNmConheWCF", SessionMode = System.ServiceModel.SessionMode.Required)]
-    public interface IAppServerService
+    public interface IKNmConheWCF
     {
 
         [System.ServiceModel.OperationContractAttribute(Action = "http://kactus/IKNmConheWCF/AS_ApplyUpdates", ReplyAction = "http://kactus/IKNmConheWCF/AS_ApplyUpdatesResponse")]

@@ -1,5 +1,5 @@
 // Stand-in for the remote application server that KNmConhe talks to (not the real one): it hosts
-// the project's own WCF contract IAppServerService on net.tcp and answers every call from one
+// the project's own WCF contract IKNmConheWCF on net.tcp and answers every call from one
 // in-memory SQLite database, created from datos.sql at start.
 using System;
 using System.Collections.Generic;
@@ -25,14 +25,14 @@ namespace AppServer
         public static ServiceHost Open(int port)
         {
             ServiceHost host = new ServiceHost(typeof(Service));
-            host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/KNmConheWCF");
+            host.AddServiceEndpoint(typeof(IKNmConheWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/KNmConheWCF");
             host.Open();
             return host;
         }
     }
 
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
-    public class Service : IAppServerService
+    public class Service : IKNmConheWCF
     {
         // one database for the process, shared by all sessions: every use holds its lock
         static readonly SqliteConnection Db = CreateDb();

@@ -118,7 +118,7 @@ namespace KNmConheBD
             {
                 Params = "";
             }
-            if (Params is System.Object[] && !(Params is System.DBNull))
+            if (Params is System.Object[])
             {
                 pParams = (object[])Params;
             }
@@ -322,9 +322,8 @@ namespace KNmConheBD
             {
                 g_data_in = p_data_in;
 
-                object[] input = ((object[])(p_data_in));
                 object[] output;
-                int retorno = com.ProgramLogin(input, out output, out p_txtError);
+                int retorno = com.ProgramLogin((object[])p_data_in, out output, out p_txtError);
                 p_data_out = output;
 
                 return retorno;
@@ -394,7 +393,7 @@ namespace KNmConheBD
         {
             try
             {
-                return com.BuscarFechaServidor(); ;
+                return com.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -442,9 +441,8 @@ namespace KNmConheBD
         {
             try
             {
-                object[] data_in = (object[])(pArrPrograma);
                 object[] output;
-                com.BuscarPathProgramaArreglo(data_in, pStParams, pStTipUsua, pStCodUsua, out output);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out output);
                 pDataOUT = output;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -469,10 +467,7 @@ namespace KNmConheBD
         {
             try
             {
-                object[] data_in = (object[])(pDataIN);
-
-                int retorno = com.GenerarRMT(data_in);
-                return retorno;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -496,9 +491,7 @@ namespace KNmConheBD
         {
             try
             {
-                object[] data_in = (object[])(pDataIN);
-
-                com.AsignaEmpresa(data_in);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -522,9 +515,8 @@ namespace KNmConheBD
         {
             try
             {
-                object[] data_in = (object[])(pDataIN);
                 object[] output;
-                int retorno = com.EjecutarSQL(data_in, out output, out pStError);
+                int retorno = com.EjecutarSQL((object[])pDataIN, out output, out pStError);
                 pDataOUT = output;
                 return retorno;
             }
@@ -535,22 +527,18 @@ namespace KNmConheBD
             catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                object[] data_in2 = (object[])(pDataIN);
-
-                object[] output2;
-                int retorno = com.EjecutarSQL(data_in2, out output2, out pStError);
-                pDataOUT = output2;
+                object[] output;
+                int retorno = com.EjecutarSQL((object[])pDataIN, out output, out pStError);
+                pDataOUT = output;
 
                 return retorno;
             }
             catch (System.TimeoutException)
             {
                 this.InicializaServer();
-                object[] data_in2 = (object[])(pDataIN);
-
-                object[] output2;
-                int retorno = com.EjecutarSQL(data_in2, out output2, out pStError);
-                pDataOUT = output2;
+                object[] output;
+                int retorno = com.EjecutarSQL((object[])pDataIN, out output, out pStError);
+                pDataOUT = output;
 
                 return retorno;
             }
@@ -570,7 +558,7 @@ namespace KNmConheBD
                 }
                 else
                 {
-                    ((System.ServiceModel.ICommunicationObject)(((System.ServiceModel.IClientChannel)(com)))).Close();
+                    ((System.ServiceModel.IClientChannel)(com)).Close();
                 }
             }
         }
